@@ -458,7 +458,7 @@ namespace KimaldiConnectorForm
 							// however many inputs are high.
 							if (!printed)
 							{
-								printTicket(digInp, _idDevice);
+								printTicket(digInp, idDevice);
 								printed = true;
 							}
 						}

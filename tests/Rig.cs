@@ -1,10 +1,9 @@
 using System;
 using System.Collections;
-using System.Collections.Concurrent;
-using System.Collections.Specialized;
-using System.Configuration;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using DeviceConnections;
 using KimaldiConnectorForm;
 using KimaldiDevice;
@@ -15,8 +14,9 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// A connector joined as the example joins it (nodes "1" = 1.1 and "2" = 1.2), to the controller
-	/// stand-in on loopback, with every event the connector raises and every line the stand-in prints.
+	/// A connector joined as the example joins it (nodes "1" = 1.1 and "2" = 1.2, TCP or UDP as the
+	/// test assembly's config sets), to the controller stand-in on loopback, with every event the
+	/// connector raises and every line the stand-in prints.
 	/// </summary>
 	public sealed class Rig : IDisposable
 	{
@@ -30,59 +30,74 @@ namespace Tests
 
 		public readonly Controller Controller;
 		public readonly KimaldiConnector Connector;
-		private readonly BlockingCollection<string> _printed = new BlockingCollection<string>();
-		private readonly BlockingCollection<object> _events = new BlockingCollection<object>();
+		private readonly List<object> _printed = new List<object>();
+		private readonly List<object> _events = new List<object>();
 
 		/// <param name="answering">The UDP nodes the stand-in serves; null: no stand-in at all.</param>
-		public Rig(bool udp = false, string[] answering = null, Hashtable doors = null, bool button = false, KimaldiCardType cardType = KimaldiCardType.ALL_DIGITS)
+		public Rig(string[] answering = null, Hashtable doors = null, bool button = false, KimaldiCardType cardType = KimaldiCardType.ALL_DIGITS)
 		{
-			NameValueCollection settings = ConfigurationManager.AppSettings;
-			typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(settings, false);
-			settings["kimaldiUdpCommunication"] = udp.ToString();
 			if (answering != null)
 			{
 				Controller = new Controller("127.0.0.1", answering);
-				Controller.Printed += _printed.Add;
+				Controller.Printed += line => Add(_printed, line);
 			}
 			Hashtable nodes = new Hashtable { { "1", new KSPAdress(1, 1) }, { "2", new KSPAdress(1, 2) } };
 			Connector = new KimaldiConnector("1", "door", "", "127.0.0.1", 1001, doors ?? AllReaders, cardType, button, nodes, false, true, false, false, false, false, 0);
 			Connector.TimeOpen = 300;
-			Connector.OnConnectedDevice += (sender, id) => _events.Add("connected " + id);
-			Connector.OnDisconnectedDevice += (sender, id) => _events.Add("disconnected " + id);
-			Connector.OnErrorConnectingDevice += (sender, e) => _events.Add(e);
-			Connector.OnCardVerifyKimaldi += (sender, e) => _events.Add(e);
-			Connector.OnCardVerifyKimaldiButtonClicked += (sender, e) => _events.Add(e);
-			Connector.OnKimaldiOnDigitalInput += (sender, e) => _events.Add(e);
+			Connector.OnConnectedDevice += (sender, id) => Add(_events, "connected " + id);
+			Connector.OnDisconnectedDevice += (sender, id) => Add(_events, "disconnected " + id);
+			Connector.OnErrorConnectingDevice += (sender, e) => Add(_events, e);
+			Connector.OnCardVerifyKimaldi += (sender, e) => Add(_events, e);
+			Connector.OnCardVerifyKimaldiButtonClicked += (sender, e) => Add(_events, e);
+			Connector.OnKimaldiOnDigitalInput += (sender, e) => Add(_events, e);
 		}
 
 		/// <summary>
-		/// The next event of type T (matching, when given) within the wait, skipping others; else default.
+		/// Takes the first event of type T (matching, when given) raised so far or within the wait;
+		/// else default.
 		/// </summary>
 		public T Next<T>(Func<T, bool> match = null, int wait = 3000)
 		{
-			Stopwatch waited = Stopwatch.StartNew();
-			object e;
-			while (_events.TryTake(out e, (int)Math.Max(0, wait - waited.ElapsedMilliseconds)))
-			{
-				if (e is T && (match == null || match((T)e)))
-					return (T)e;
-			}
-			return default(T);
+			return Take(_events, match, wait);
 		}
 
 		/// <summary>
-		/// Whether the stand-in prints this line within the wait, skipping others.
+		/// Takes this line from those the stand-in printed so far or within the wait; false if none.
 		/// </summary>
 		public bool Printed(string line, int wait = 3000)
 		{
-			Stopwatch waited = Stopwatch.StartNew();
-			string printed;
-			while (_printed.TryTake(out printed, (int)Math.Max(0, wait - waited.ElapsedMilliseconds)))
+			return Take<string>(_printed, printed => printed == line, wait) != null;
+		}
+
+		private static void Add(List<object> items, object item)
+		{
+			lock (items)
 			{
-				if (printed == line)
-					return true;
+				items.Add(item);
+				Monitor.PulseAll(items);
 			}
-			return false;
+		}
+
+		private static T Take<T>(List<object> items, Func<T, bool> match, int wait)
+		{
+			Stopwatch waited = Stopwatch.StartNew();
+			lock (items)
+			{
+				while (true)
+				{
+					int i = items.FindIndex(item => item is T && (match == null || match((T)item)));
+					if (i >= 0)
+					{
+						T found = (T)items[i];
+						items.RemoveAt(i);
+						return found;
+					}
+					int left = wait - (int)waited.ElapsedMilliseconds;
+					if (left <= 0)
+						return default(T);
+					Monitor.Wait(items, left);
+				}
+			}
 		}
 
 		public void Dispose()
