@@ -1190,6 +1190,7 @@ namespace KimaldiConnectorForm
 					_kimaldiControl.NodeTimeOut += new Kimaldi.BioNet.NodeTimeOutEventHandler(_kimaldiControl_NodeTimeOut);
 					_kimaldiControl.OnDigitalInput += new Kimaldi.BioNet.OnDigitalInputEventHandler(_kimaldiControl_OnDigitalInput);
 					_kimaldiControl.AnsHotReset += new Kimaldi.BioNet.AnsHotResetEventHandler(_kimaldiControl_AnsHotReset);
+					_kimaldiControl.TCPClose += new EventHandler(_kimaldiControl_TCPClose);
 
 
 					results.Add(_kimaldiControl.SetUpBiomax2(0));

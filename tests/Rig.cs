@@ -69,6 +69,17 @@ namespace Tests
 			return Take<string>(_printed, printed => printed == line, wait) != null;
 		}
 
+		/// <summary>
+		/// Whether the condition holds within the wait.
+		/// </summary>
+		public static bool Until(Func<bool> condition, int wait)
+		{
+			Stopwatch waited = Stopwatch.StartNew();
+			while (!condition() && waited.ElapsedMilliseconds < wait)
+				Thread.Sleep(50);
+			return condition();
+		}
+
 		private static void Add(List<object> items, object item)
 		{
 			lock (items)
