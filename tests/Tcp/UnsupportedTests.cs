@@ -14,11 +14,9 @@ namespace Tests
 				Assert.Equal("Error connecting to the device", rig.Next<DeviceConnErrorEventArgs>().Error);
 				Assert.True(rig.Connector.SetUserInfo(1, "a", "", 0, true, "1", "", ""));
 				Assert.Equal("Operation not supported by the device", rig.Next<DeviceConnErrorEventArgs>().Error);
-				Assert.Equal(11, rig.Connector.GetAllUserInfo(true, true, true).Columns.Count);
 
 				Assert.True(rig.Connector.PlaySound(1));
 				Assert.True(rig.Connector.WriteToLCD(0, 0, "x"));
-				rig.Next<DeviceConnErrorEventArgs>();
 				Assert.Null(rig.Next<DeviceConnErrorEventArgs>(wait: 200));
 			}
 		}

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests
 {
-	public class UdpConnectionTests
+	public class UdpTests
 	{
 		[Fact]
 		public void ConnectOverUdpSetsUpEachNodeAndEventsCarryTheNodesDeviceId()
@@ -36,6 +36,18 @@ namespace Tests
 			{
 				Assert.False(rig.Connector.ConnectEthernet());
 				Assert.StartsWith("Error connecting to the device\nError Code Setup BioMax", rig.Next<DeviceConnErrorEventArgs>().Error);
+			}
+		}
+
+		[Fact]
+		public void RestartOfANodeRaisesConnectedWithThatNodesDeviceId()
+		{
+			using (Rig rig = new Rig(answering: new[] { "1.1", "1.2" }))
+			{
+				Assert.True(rig.Connector.ConnectEthernet());
+				Assert.True(rig.Connector.Restart("2"));
+				Assert.True(rig.Printed("1.2 hot reset"));
+				Assert.Equal("connected 2", rig.Next<string>());
 			}
 		}
 	}
