@@ -123,10 +123,17 @@ namespace Kimaldi
 			return NoAnswer;
 		}
 
-		public void Close()
+		/// <summary>
+		/// Closes the port held in the field, if any: 0, or NotOpen when there is none.
+		/// </summary>
+		public static byte Close(ref Link link)
 		{
-			_open = false;
-			_close();
+			Link open = Interlocked.Exchange(ref link, null);
+			if (open == null)
+				return NotOpen;
+			open._open = false;
+			open._close();
+			return 0;
 		}
 	}
 
@@ -177,12 +184,7 @@ namespace Kimaldi
 
 		public byte ClosePort()
 		{
-			Link link = _link;
-			_link = null;
-			if (link == null)
-				return Link.NotOpen;
-			link.Close();
-			return 0;
+			return Link.Close(ref _link);
 		}
 
 		public byte SetUpBiomax2(byte mode)
@@ -289,12 +291,7 @@ namespace Kimaldi
 
 		public byte ClosePort()
 		{
-			Link link = _link;
-			_link = null;
-			if (link == null)
-				return Link.NotOpen;
-			link.Close();
-			return 0;
+			return Link.Close(ref _link);
 		}
 
 		public byte SetUpBIOMAX2(byte appId, byte nodeId, byte mode, string options)
