@@ -47,11 +47,11 @@ namespace Tests
 				Assert.False(rig.Printed("relay 0 pulsed 7 s", 0));
 				Assert.False(rig.Printed("relay 1 pulsed 7 s", 0));
 
-				// The closing count runs (4 ticks of 100 ms) and holds off the pair until it ends.
+				// The closing count runs (4 ticks of 200 ms) and holds off the pair until it ends.
 				System.Threading.Thread.Sleep(100);
 				Assert.True(rig.Connector.UnlockDoor("1", 7, 2, false));
 				Assert.False(rig.Printed("relay 1 pulsed 7 s", 0));
-				System.Threading.Thread.Sleep(500);
+				System.Threading.Thread.Sleep(1000);
 				Assert.True(rig.Connector.UnlockDoor("1", 7, 2, false));
 				Assert.True(rig.Printed("relay 1 pulsed 7 s"));
 			}
