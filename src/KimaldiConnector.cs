@@ -1310,15 +1310,16 @@ namespace KimaldiConnectorForm
 				if (_kspIdDevRelations.ContainsKey(idDevices))
 				{
 					KSPAdress kspAdress = (KSPAdress)_kspIdDevRelations[idDevices];
+					byte result;
 					if (_kimaldiUdpCommunication)
 					{
-						_result = _kimaldiControlUDP.HotReset(kspAdress.AppId, kspAdress.NodeId);
+						result = _kimaldiControlUDP.HotReset(kspAdress.AppId, kspAdress.NodeId);
 					}
 					else
-						_result = _kimaldiControl.HotReset();
+						result = _kimaldiControl.HotReset();
 
 
-					if (_result != 0)
+					if (result != 0)
 					{
 						throw new Exception();
 					}
@@ -1418,14 +1419,15 @@ namespace KimaldiConnectorForm
 						// restarts afterwards on every path.
 						_kimaldiPing.Stop();
 						KSPAdress kspAdress = (KSPAdress)_kspIdDevRelations[idDevices];
+						byte result;
 						if (_kimaldiUdpCommunication)
 						{
-							_result = _kimaldiControlUDP.ActivateRelay(kspAdress.AppId, kspAdress.NodeId, Convert.ToByte(doorNumber), Convert.ToByte(delay));
+							result = _kimaldiControlUDP.ActivateRelay(kspAdress.AppId, kspAdress.NodeId, Convert.ToByte(doorNumber), Convert.ToByte(delay));
 						}
 						else
-							_result = _kimaldiControl.ActivateRelay(Convert.ToByte(doorNumber), Convert.ToByte(delay));
+							result = _kimaldiControl.ActivateRelay(Convert.ToByte(doorNumber), Convert.ToByte(delay));
 
-						LogMessage("$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$Activated relay : " + doorNumber + " and delay " + delay + " result : " + _result);
+						LogMessage("$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$$Activated relay : " + doorNumber + " and delay " + delay + " result : " + result);
 
 
 						// The manual-close timer starts before the result is checked, so it also
@@ -1436,7 +1438,7 @@ namespace KimaldiConnectorForm
 						}
 
 
-						if (_result != 0)
+						if (result != 0)
 						{
 							_kimaldiPing.Stop();
 							_kimaldiPing.Start();
@@ -1513,16 +1515,17 @@ namespace KimaldiConnectorForm
 					{
 						_kimaldiPing.Stop();
 						KSPAdress kspAdress = (KSPAdress)_kspIdDevRelations[idDevices];
+						byte result;
 						if (_kimaldiUdpCommunication)
 						{
-							_result = _kimaldiControlUDP.ActivateRelay(kspAdress.AppId, kspAdress.NodeId, Convert.ToByte(doorNumber), Convert.ToByte(delay));
+							result = _kimaldiControlUDP.ActivateRelay(kspAdress.AppId, kspAdress.NodeId, Convert.ToByte(doorNumber), Convert.ToByte(delay));
 						}
 						else
-							_result = _kimaldiControl.ActivateRelay(Convert.ToByte(doorNumber), Convert.ToByte(delay));
+							result = _kimaldiControl.ActivateRelay(Convert.ToByte(doorNumber), Convert.ToByte(delay));
 
-						LogMessage("################################# Activated relay : " + doorNumber + " and delay " + delay + " result : " + _result);
+						LogMessage("################################# Activated relay : " + doorNumber + " and delay " + delay + " result : " + result);
 
-						if (_result != 0)
+						if (result != 0)
 						{
 							_kimaldiPing.Stop();
 							_kimaldiPing.Start();
@@ -2358,15 +2361,16 @@ namespace KimaldiConnectorForm
 					{
 						_kimaldiPing.Stop();
 						KSPAdress kspAdress = (KSPAdress)_kspIdDevRelations[idDevice];
+						byte result;
 						if (_kimaldiUdpCommunication)
 						{
-							_result = _kimaldiControlUDP.SwitchRelay(kspAdress.AppId, kspAdress.NodeId, Convert.ToByte(doorNumber), activate);
+							result = _kimaldiControlUDP.SwitchRelay(kspAdress.AppId, kspAdress.NodeId, Convert.ToByte(doorNumber), activate);
 						}
 						else
-							_result = _kimaldiControl.SwitchRelay(Convert.ToByte(doorNumber), activate);
+							result = _kimaldiControl.SwitchRelay(Convert.ToByte(doorNumber), activate);
 
-						LogMessage("Switched relay : " + doorNumber + " " + activate + " with result : " + _result);
-						if (_result != 0)
+						LogMessage("Switched relay : " + doorNumber + " " + activate + " with result : " + result);
+						if (result != 0)
 						{
 							_kimaldiPing.Stop();
 							_kimaldiPing.Start();
