@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data;
+using log4net.Config;
 
 namespace DeviceConnections
 {
@@ -137,10 +138,14 @@ namespace DeviceConnections
 		public event EventHandler<CardVerifyKimaldiButtonClickEventArgs> OnCardVerifyKimaldiButtonClicked;
 		public event EventHandler<KimaldiOnDigitalInputEventArgs> OnKimaldiOnDigitalInput;
 
+		static DeviceConnection()
+		{
+			XmlConfigurator.Configure();
+		}
+
 		protected DeviceConnection(string idDevice, string name, string location, string ip, int port, Hashtable doorDevices, bool timeDevice, bool accessDevice,
 			bool deleteMovimentsAfterImport, bool isIntegrated, bool needCardConversion, bool needSentTwoCards, int numberToAddTwoCards)
 		{
-			new Logger.Logger();
 			_idDevice = idDevice;
 			_name = name;
 			_ip = ip;

@@ -408,8 +408,6 @@ namespace KimaldiConnectorForm
 		/// </summary>
 		private void DigitalInputReceive(byte DigInput, string idDevice)
 		{
-			Logger.Logger log = new Logger.Logger();
-
 			try
 			{
 				AccessUtils.AccessUtils.Log.Info("On _kimaldiControl_OnDigitalInput receive ! DigInput : " + DigInput);
@@ -521,8 +519,6 @@ namespace KimaldiConnectorForm
 		/// </summary>
 		private void UARTReceived(byte NumUART, string Data, string idDevice)
 		{
-			Logger.Logger log = new Logger.Logger();
-
 			try
 			{
 				AccessUtils.AccessUtils.Log.Info("UART receive!!! " + Data);
@@ -692,9 +688,6 @@ namespace KimaldiConnectorForm
 		/// </summary>
 		private void TTLReceived(string Track, string idDevice)
 		{
-			Logger.Logger log = new Logger.Logger();
-
-
 			try
 			{
 				AccessUtils.AccessUtils.Log.Info("TTL receive!!! " + Track);
@@ -908,8 +901,6 @@ namespace KimaldiConnectorForm
 		/// </summary>
 		private long ParseMessageMagstripe(string dataFromReader, out string allData)
 		{
-			Logger.Logger log = new Logger.Logger();
-
 			long number10H = -1;
 			int index = dataFromReader.IndexOf('=');
 			AccessUtils.AccessUtils.Log.Info("***ParseMessageMagstripe***");
@@ -1000,8 +991,6 @@ namespace KimaldiConnectorForm
 		/// </summary>
 		private long ParseMessageTTL_Data10H(string dataFromReader, out string allData)
 		{
-			Logger.Logger log = new Logger.Logger();
-
 			string number = string.Empty;
 			string versionCode = string.Empty;
 			string customerCode = string.Empty;
@@ -1098,7 +1087,6 @@ namespace KimaldiConnectorForm
 		/// </summary>
 		private void _kimaldiControl_NodeTimeOutUDP(byte uiAppId, byte uiNodeId)
 		{
-			Logger.Logger log = new Logger.Logger();
 			AccessUtils.AccessUtils.Log.Warn("NodeTimeOut on device node : " + uiAppId + "." + uiNodeId);
 			int result = 0;
 			AccessUtils.AccessUtils.Log.Info("result SetUpBIOMAX2(" + uiAppId + "." + uiNodeId + ") :" + result);
@@ -1329,7 +1317,6 @@ namespace KimaldiConnectorForm
 				{
 					try
 					{
-						Logger.Logger log = new Logger.Logger();
 						AccessUtils.AccessUtils.Log.Warn("_kspIdDevRelations dont contain idDevices : " + idDevices);
 					}
 					catch
@@ -1455,7 +1442,6 @@ namespace KimaldiConnectorForm
 					{
 						try
 						{
-							Logger.Logger log = new Logger.Logger();
 							AccessUtils.AccessUtils.Log.Warn("_kspIdDevRelations dont contain idDevice :" + idDevices);
 						}
 						catch
@@ -1542,7 +1528,6 @@ namespace KimaldiConnectorForm
 					{
 						try
 						{
-							Logger.Logger log = new Logger.Logger();
 							AccessUtils.AccessUtils.Log.Warn("_kspIdDevRelations dont contain idDevice :" + idDevices);
 						}
 						catch
@@ -2387,7 +2372,6 @@ namespace KimaldiConnectorForm
 					{
 						try
 						{
-							Logger.Logger log = new Logger.Logger();
 							AccessUtils.AccessUtils.Log.Warn("_kspIdDevRelations dont contain idDevice :" + idDevice);
 						}
 						catch { }
