@@ -121,8 +121,8 @@ namespace KimaldiConnectorForm
 			{ }
 
 			_doorDevices = doorDevices;
-			_mode = Convert.ToByte(0);
-			_result = Convert.ToByte(0xff);
+			_mode = 0;
+			_result = 0xff;
 
 			_deviceType = DevicesType.Kimaldi;
 			_timeTrackDeviceType = TimeTrackDevicesType.DEFAULT;
@@ -412,7 +412,7 @@ namespace KimaldiConnectorForm
 			{
 				AccessUtils.AccessUtils.Log.Info("On _kimaldiControl_OnDigitalInput receive ! DigInput : " + DigInput);
 
-				if (Convert.ToInt16(DigInput) != 0)
+				if (DigInput != 0)
 				{
 					AccessUtils.AccessUtils.Log.Info("DigInput : " + DigInput);
 
@@ -499,8 +499,7 @@ namespace KimaldiConnectorForm
 		/// </summary>
 		private string ParseBarcode(string dataFromReader)
 		{
-			string number10H = string.Empty;
-			return number10H;
+			return string.Empty;
 		}
 
 		private void _kimaldiControl_AnsInputUARTUDP(byte uiAppId, byte uiNodeId, byte NumUART, string Ins, string Data)
@@ -813,7 +812,7 @@ namespace KimaldiConnectorForm
 							AccessUtils.AccessUtils.Log.Info("***** Barcode *****");
 
 							allNumber = Track.Remove(0, 1);
-							number10H = ParseBarcode(allNumber).ToString();
+							number10H = ParseBarcode(allNumber);
 							allData = number10H;
 						}
 						catch
@@ -950,7 +949,7 @@ namespace KimaldiConnectorForm
 			if (finalBinary.Length < 37)
 			{
 				int LenAux = 37 - finalBinary.Length;
-				for (int i = 0; i < (0 + LenAux); i++)
+				for (int i = 0; i < LenAux; i++)
 					finalBinary.Insert(0, "0");
 			}
 
@@ -978,7 +977,7 @@ namespace KimaldiConnectorForm
 			if (outNumber.Length < 3)
 			{
 				int LenAux = 3 - outNumber.Length;
-				for (int i = 0; i < (0 + LenAux); i++)
+				for (int i = 0; i < LenAux; i++)
 					outNumber.Insert(0, "0");
 			}
 
@@ -1007,7 +1006,7 @@ namespace KimaldiConnectorForm
 			if (allData.Length < 10)
 			{
 				int LenAux = 10 - allData.Length;
-				for (int i = 0; i < (0 + LenAux); i++)
+				for (int i = 0; i < LenAux; i++)
 					allData = "0" + allData;
 			}
 
@@ -1029,16 +1028,11 @@ namespace KimaldiConnectorForm
 		private long ParseMessageRS232_Data10H(string dataFromReader, out string allData)
 		{
 			string number = string.Empty;
-			string lastDigits = string.Empty;
-			string customerCode = string.Empty;
-			string siteCode = string.Empty;
 			allData = "0";
 			long number10H = 0;
 			try
 			{
 				allData = dataFromReader.Substring(1, 10);
-				siteCode = allData.Substring(0, 1);
-				customerCode = allData.Substring(1, 1);
 				number = allData.Substring((int)_cardType);
 				number10H = long.Parse(number, System.Globalization.NumberStyles.HexNumber);
 			}
