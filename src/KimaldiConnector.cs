@@ -590,8 +590,8 @@ namespace KimaldiConnectorForm
 					else if ((ReaderTypeKimaldi)_doorDevices[doorType] == ReaderTypeKimaldi.READER_RFID_CPS_MIFARE)
 					{
 						string numberSplit;
-						long octalValue;
-						string hexValue;
+						long numberValue;
+						string binaryValue;
 						string data;
 						try
 						{
@@ -600,13 +600,13 @@ namespace KimaldiConnectorForm
 							numberSplit = Data.Substring(1, Data.Length - 4);
 
 							//converting received value to the lowest possible bits
-							octalValue = Convert.ToInt64(numberSplit, 16);
-							hexValue = Convert.ToString(octalValue, 2);
+							numberValue = Convert.ToInt64(numberSplit, 16);
+							binaryValue = Convert.ToString(numberValue, 2);
 							// Keeps the low 24 bits and appends the fixed byte, giving a 32-bit
 							// number. For example, low bits 0x123456 give 0x12345688 = 305419912.
 							// Fewer than 24 bits make Substring throw, and the read is dropped
 							// with no event.
-							data = hexValue.Substring(hexValue.Length - 24);
+							data = binaryValue.Substring(binaryValue.Length - 24);
 
 							//adding the fixed byte 10001000
 							data = data + "10001000";
@@ -851,9 +851,9 @@ namespace KimaldiConnectorForm
 
 							// Same 24-bit-plus-fixed-byte rule as the UART branch, but the input
 							// here is decimal, not hex.
-							long octalValue = Convert.ToInt64(allNumber);
-							string hexValue = Convert.ToString(octalValue, 2);
-							string data = hexValue.Substring(hexValue.Length - 24);
+							long numberValue = Convert.ToInt64(allNumber);
+							string binaryValue = Convert.ToString(numberValue, 2);
+							string data = binaryValue.Substring(binaryValue.Length - 24);
 
 							//adding the fixed byte 10001000
 							data = data + "10001000";
@@ -1215,15 +1215,15 @@ namespace KimaldiConnectorForm
 
 			try
 			{
-				int nrOk = 0;
+				int nrErrors = 0;
 
 				for (int i = 0; i < results.Count; i++)
 				{
 					if (!(Convert.ToInt32(results[i]) == 0 || Convert.ToInt32(results[i]) == 10))
-						nrOk++;
+						nrErrors++;
 				}
 
-				if (nrOk >= results.Count)
+				if (nrErrors >= results.Count)
 					return true;
 			}
 			catch
@@ -1237,15 +1237,15 @@ namespace KimaldiConnectorForm
 
 			try
 			{
-				int nrOk = 0;
+				int nrErrors = 0;
 
 				foreach (int res in results.Values)
 				{
 					if (!(res == 0 || res == 10))
-						nrOk++;
+						nrErrors++;
 				}
 
-				if (nrOk >= results.Count)
+				if (nrErrors >= results.Count)
 					return true;
 			}
 			catch
