@@ -21,8 +21,8 @@ namespace KimaldiConnectorForm
 		Kimaldi.BioKSP _kimaldiControlUDP = new Kimaldi.BioKSP();
 		private byte _mode;
 		/// <summary>
-		/// Last return code from the Kimaldi SDK; 0 means success. It starts at 0xff so it does not
-		/// read as success before any call is made.
+		/// Return code of the last port open in ConnectEthernet; 0 means success. It starts at 0xff
+		/// so it does not read as success before any call is made.
 		/// </summary>
 		private byte _result;
 		private Hashtable _doorDevices;
